@@ -420,10 +420,8 @@ namespace SeltaRa
                                         shouldsetred = false;
                                     }
                                 }
-                                // This check runs after the red branch may have set shouldsetred
-                                // false. So a single release can activate red and then green in
-                                // the same frame.
-                                if(shouldsetred == false)
+                                // Exclusive with the red branch, so a release places one marker.
+                                else if(shouldsetred == false)
                                 {
                                     if(FlagPostGreen != null)
                                     {

@@ -410,7 +410,8 @@ namespace SeltaRa
 
 		/// <summary>
 		/// Sets refpos from the world reference and rebuilds the collider from it. The local z is
-		/// the radius, and y is half the height, or for a cube half of each side.
+		/// the radius, and y is half the height (a quarter for the capsule, as while editing), or
+		/// for a cube half of each side.
 		/// </summary>
 		private void ApplyRefWorld()
 		{
@@ -425,7 +426,7 @@ namespace SeltaRa
 				if (mainCollider != null)
 				{
 					mainCollider.radius = refpos.transform.localPosition.z;
-					mainCollider.height = refpos.transform.localPosition.y * 2f;
+					mainCollider.height = refpos.transform.localPosition.y * 4f;
 				}
 			}
 			if (Shape == Type.Cube)
@@ -751,8 +752,7 @@ namespace SeltaRa
 					if (main.gameObject.GetComponent<CapsuleCollider>() != null)
 					{
 						main.gameObject.GetComponent<CapsuleCollider>().radius = refpos.transform.localPosition.z;
-						// The capsule height here uses y*4, while ApplyRefWorld uses y*2, so the
-						// height differs between editing and reloading.
+						// The capsule height uses y*4 here and in ApplyRefWorld, matching the mesh's y*20.
 						main.gameObject.GetComponent<CapsuleCollider>().height = refpos.transform.localPosition.y*4;
 					}
 				}
