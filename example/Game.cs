@@ -68,7 +68,7 @@ namespace SpaceAnchor.Example
         {
             LoadMod();
             RegisterItems();
-            SceneManager.LoadScene("MainMenu");
+            EnterScene("MainMenu");
             Button.Press();
             FVRMovementManager rig = EnterScene(Scene);
             Engine.RunFrame();
@@ -88,6 +88,7 @@ namespace SpaceAnchor.Example
             GM.CurrentMovementManager = manager;
             GM.CurrentPlayerBody = body;
             GM.CurrentSceneSettings = new GameObject("[SceneSettings]").AddComponent<FVRSceneSettings>();
+            WakeWristMenu();
             return manager;
         }
 

@@ -42,10 +42,10 @@ Console.WriteLine("Left trigger held 1.2 s above (1, 0, 2), released: green stan
 Game.Place(rig.Hands[1], new Vector3(-1f, 0f, 2f));
 Console.WriteLine("Right trigger held 1.2 s above (-1, 0, 2), released: red stands at " + plugin.FlagPostRed.transform.position);
 Engine.RunFrames(20);
-Console.WriteLine("Both settled: anchor at " + plugin.Anchor.transform.position + ", yaw " + plugin.Anchor.transform.eulerAngles.y + "; rig at " + rig.transform.position);
+Console.WriteLine("Both settled: anchor at " + plugin.Anchor.transform.position + ", yaw " + plugin.Anchor.transform.eulerAngles.y.ToString("F1") + "; rig at " + rig.transform.position);
 plugin.FlagPostRed.transform.position = new Vector3(-1f, 0f, 4f);
 Engine.RunFrame();
-Console.WriteLine("Red moved to (-1, 0, 4): rig went to " + rig.transform.position + ", yaw " + rig.transform.eulerAngles.y);
+Console.WriteLine("Red moved to (-1, 0, 4): rig went to " + rig.transform.position + ", yaw " + rig.transform.eulerAngles.y.ToString("F1"));
 Game.Place(rig.Hands[0], new Vector3(3f, 0f, 2f));
 Engine.RunFrames(20);
 Console.WriteLine("Third placement above (3, 0, 2): green at " + plugin.FlagPostGreen.transform.position + ", red at " + plugin.FlagPostRed.transform.position);

@@ -156,7 +156,8 @@ namespace UnityEngine
         private static float Degrees(float radians)
         {
             float degrees = radians * Mathf.Rad2Deg;
-            return degrees < 0f ? degrees + 360f : degrees;
+            degrees = degrees < 0f ? degrees + 360f : degrees;
+            return degrees >= 360f ? 0f : degrees;
         }
     }
 
