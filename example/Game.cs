@@ -238,12 +238,18 @@ namespace SpaceAnchor.Example
             hand.m_currentInteractable = held;
         }
 
-        /// <summary>Holds the hand's trigger above point for heldFrames (50 a second), then lets go for two frames.</summary>
-        public static void Place(FVRViveHand hand, Vector3 point, int heldFrames = 60)
+        /// <summary>Holds the hand's trigger 1 m above point for the frames given (50 a second).</summary>
+        public static void Hold(FVRViveHand hand, Vector3 point, int frames)
         {
             hand.transform.position = point + Vector3.up;
             hand.Input.TriggerFloat = 0.9f;
-            Engine.RunFrames(heldFrames);
+            Engine.RunFrames(frames);
+        }
+
+        /// <summary>Holds the hand's trigger above point for 1.2 s, then lets go for two frames.</summary>
+        public static void Place(FVRViveHand hand, Vector3 point)
+        {
+            Hold(hand, point, 60);
             hand.Input.TriggerFloat = 0f;
             Engine.RunFrames(2);
         }

@@ -168,10 +168,6 @@ namespace UnityEngine
                 {
                     field.SetValue(pair.Value, Remap(field.GetValue(pair.Key), copies));
                 }
-                if (pair.Key is Behaviour behaviour)
-                {
-                    ((Behaviour)pair.Value).enabled = behaviour.enabled;
-                }
             }
             copy.transform.position = position;
             copy.transform.rotation = rotation;
@@ -225,7 +221,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a magic method (Awake, Update, ...) by reflection, logging what it throws as Unity does.</summary>
-        internal static void Call(Behaviour behaviour, string method)
+        private static void Call(Behaviour behaviour, string method)
         {
             Type type = behaviour.GetType();
             if (!magicMethods.TryGetValue((type, method), out MethodInfo info))

@@ -51,10 +51,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         public int layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -128,26 +124,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        private bool isEnabled = true;
+        public bool enabled = true;
         internal bool awoken;
         internal bool started;
-
-        public bool enabled
-        {
-            get => isEnabled;
-            set
-            {
-                if (value == isEnabled)
-                {
-                    return;
-                }
-                isEnabled = value;
-                if (awoken && gameObject.activeInHierarchy)
-                {
-                    Engine.Call(this, value ? "OnEnable" : "OnDisable");
-                }
-            }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -166,8 +145,7 @@ namespace UnityEngine
 
     public enum Space
     {
-        World,
-        Self
+        World
     }
 
     public class Transform : Component
@@ -238,14 +216,7 @@ namespace UnityEngine
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
-            if (relativeTo == Space.World)
-            {
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            }
-            else
-            {
-                localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-            }
+            rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = new Vector3(1f, 1f, 1f);
     }
 
@@ -30,7 +29,6 @@ namespace UnityEngine
     {
         public Vector3 point;
         public float distance;
-        public Collider collider;
     }
 
     public struct LayerMask
@@ -55,8 +53,8 @@ namespace UnityEngine
                     continue;
                 }
                 // In the box's space the ray stays a line, and its parameter still counts world metres.
-                Vector3 start = box.transform.InverseTransformPoint(origin) - box.center;
-                Vector3 step = box.transform.InverseTransformPoint(origin + direction) - box.center - start;
+                Vector3 start = box.transform.InverseTransformPoint(origin);
+                Vector3 step = box.transform.InverseTransformPoint(origin + direction) - start;
                 float near = 0f;
                 float far = maxDistance;
                 for (int axis = 0; axis < 3 && near <= far; axis++)
@@ -75,7 +73,7 @@ namespace UnityEngine
                 if (near <= far && (!found || near < hitInfo.distance))
                 {
                     found = true;
-                    hitInfo = new RaycastHit { point = origin + direction * near, distance = near, collider = box };
+                    hitInfo = new RaycastHit { point = origin + direction * near, distance = near };
                 }
             }
             return found;

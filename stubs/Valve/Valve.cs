@@ -9,9 +9,7 @@ namespace Valve.VR
 {
     public enum ETrackingUniverseOrigin
     {
-        TrackingUniverseSeated,
-        TrackingUniverseStanding,
-        TrackingUniverseRawAndUncalibrated
+        TrackingUniverseStanding
     }
 
     /// <summary>Row-major 3x4: rotation in m0-m2, m4-m6, m8-m10, translation in m3, m7, m11.</summary>
@@ -69,7 +67,6 @@ namespace Valve.VR
 
     public struct VREvent_t
     {
-        public uint eventType;
     }
 
     public static class SteamVR_Events

@@ -121,9 +121,7 @@ namespace SpaceAnchor.Tests
         public void ThePreviewShowsOnlyAfterAFullSecondOfTrigger()
         {
             FVRMovementManager rig = StartPlacing();
-            rig.Hands[0].transform.position = First + Vector3.up;
-            rig.Hands[0].Input.TriggerFloat = 0.9f;
-            Engine.RunFrames(45);
+            Game.Hold(rig.Hands[0], First, 45);
             Assert.False(Game.Plugin.FlagPostPreView.activeSelf);
             Engine.RunFrames(10);
             Assert.True(Game.Plugin.FlagPostPreView.activeSelf);
@@ -136,12 +134,8 @@ namespace SpaceAnchor.Tests
         public void TheSecondHandIsIgnoredWhileTheFirstHolds()
         {
             FVRMovementManager rig = StartPlacing();
-            rig.Hands[0].transform.position = First + Vector3.up;
-            rig.Hands[0].Input.TriggerFloat = 0.9f;
-            Engine.RunFrames(55);
-            rig.Hands[1].transform.position = Second + Vector3.up;
-            rig.Hands[1].Input.TriggerFloat = 0.9f;
-            Engine.RunFrames(55);
+            Game.Hold(rig.Hands[0], First, 55);
+            Game.Hold(rig.Hands[1], Second, 55);
             Near(First, Game.Plugin.FlagPostPreView.transform.position);
             rig.Hands[0].Input.TriggerFloat = 0f;
             rig.Hands[1].Input.TriggerFloat = 0f;
@@ -153,11 +147,8 @@ namespace SpaceAnchor.Tests
         public void ARayThatHitsNothingLeavesThePreviewWhereItWas()
         {
             FVRMovementManager rig = StartPlacing();
-            rig.Hands[0].transform.position = First + Vector3.up;
-            rig.Hands[0].Input.TriggerFloat = 0.9f;
-            Engine.RunFrames(55);
-            rig.Hands[0].transform.position = new Vector3(50f, 1f, 0f);
-            Engine.RunFrames(5);
+            Game.Hold(rig.Hands[0], First, 55);
+            Game.Hold(rig.Hands[0], new Vector3(50f, 0f, 0f), 5);
             Near(First, Game.Plugin.FlagPostPreView.transform.position);
             rig.Hands[0].Input.TriggerFloat = 0f;
             Engine.RunFrames(2);
