@@ -541,8 +541,8 @@ namespace SeltaRa
                     TransformAccuired = false;
                 }
             }
-            // Leaving the scene removes the markers and the preview. The anchors and
-            // TransformAccuired stay until the feature is turned off back in GreenScreenSpace.
+            // Leaving the scene removes the markers and the preview and resets the lock, so the
+            // next placement captures a new pose. The anchors stay until the feature is turned off.
             if(SceneManager.GetActiveScene().name != "GreenScreenSpace")
             {
                     if(FlagPostRed != null)
@@ -560,6 +560,7 @@ namespace SeltaRa
                     pos = Vector3.zero;
                     rot = Vector3.zero;
                     shouldsetred = false;
+                    TransformAccuired = false;
             }
         }
     }

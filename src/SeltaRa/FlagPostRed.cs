@@ -35,14 +35,15 @@ namespace SeltaRa
             if(cd <= 0)
             {
                 cd = 0;
-                if(OtherAnchor == null)
+                // Only a copy that has not settled looks for a settled survivor, so one always stays.
+                if(OtherAnchor == null && isRoot == false)
                 {
                     FlagPostRed[] array = FindObjectsOfType<FlagPostRed>();
                     if(array.Length > 0)
                     {
                         for(int i = 0;i < array.Length;i++)
                         {
-                            if(array[i] != this)
+                            if(array[i] != this && array[i].isRoot == true)
                             {
                                 OtherAnchor = array[i];//Populate it with the found Anchor.
                             }

@@ -287,11 +287,12 @@ namespace SeltaRa
 
 		/// <summary>
 		/// Spawns a new reference object for the shape. The object must have a magazine component
-		/// to hold the ID; without one it is destroyed and this returns false.
+		/// to hold the ID; without one it is destroyed and this returns false. It also returns false
+		/// while the shape's spawner ID is not registered yet, so Update tries again.
 		/// </summary>
 		private bool CreateRefWorld()
 		{
-			if (refposID == null || refposholder == null || refpos == null || main == null)
+			if (refposID == null || refposholder == null || refpos == null || main == null || IM.GetSpawnerID("ref" + Shape) == null)
 			{
 				return false;
 			}
@@ -815,7 +816,7 @@ namespace SeltaRa
 
 		/// <summary>
 		/// The handles and holder were unparented, so destroying this object does not destroy them;
-		/// they must be removed here.
+		/// they must be removed here, with the material copies made for this shape.
 		/// </summary>
 		private void OnDestroy()
 		{
@@ -830,6 +831,14 @@ namespace SeltaRa
 			if (refposholderout != null)
 			{
 				UnityEngine.Object.Destroy(refposholderout);
+			}
+			if (GreenMat != null)
+			{
+				UnityEngine.Object.Destroy(GreenMat);
+			}
+			if (WhiteMat != null)
+			{
+				UnityEngine.Object.Destroy(WhiteMat);
 			}
 		}
 	}

@@ -47,6 +47,7 @@ namespace SeltaRa
         private Transform tempTr;
         private Transform curTr;
         private Transform lockTr;
+        private Transform headCopyTr;
         private CVRSystem openVRSystem;
         private Vector3 openVRCurrentStanding;
         private Vector3 openVRCurrentSeated;
@@ -185,8 +186,9 @@ namespace SeltaRa
         }
 
         /// <summary>
-        /// The yaw and position limits here are written as literals, so resetYawZeroThreshold and
-        /// the other public fields do not affect this check.
+        /// A recenter lands the head at the origin, so a jump counts only when it ends within the
+        /// zero thresholds: a turn of resetRotationJumpThreshold or more to within
+        /// resetYawZeroThreshold of yaw 0, or a move that DetectOpenVRPositionReset accepts.
         /// </summary>
         private bool DetectOpenVRReset()
         {
@@ -195,10 +197,8 @@ namespace SeltaRa
             Vector2 previousPos = new Vector2(openVRPreviousStanding.x, openVRPreviousStanding.z);
             Vector2 currentPos = new Vector2(openVRCurrentStanding.x, openVRCurrentStanding.z);
             float positionJump = Vector2.Distance(previousPos, currentPos);
-            bool yawZeroReset = deltaYaw >= 8f;
-            // A horizontal move of 3 cm in one frame counts as a reset, so fast real head movement
-            // can also trigger it.
-            bool positionJumpReset = positionJump >= 0.03f;
+            bool yawZeroReset = DetectOpenVRRotationReset(openVRPreviousYaw, openVRCurrentYaw) && Mathf.Abs(NormalizeAngle(openVRCurrentYaw)) <= resetYawZeroThreshold;
+            bool positionJumpReset = DetectOpenVRPositionReset(openVRPreviousStanding, openVRCurrentStanding);
             return positionJumpReset || yawZeroReset;
         }
 
@@ -478,8 +478,8 @@ namespace SeltaRa
                     return;
                 }
                 Transform realbodytr = GM.CurrentPlayerBody.Head.gameObject.transform;
-                // tempTr and curTr point to the same Transform object, not a copy of it, so the
-                // deltas below compare that transform with itself.
+                // tempTr holds a copy of the head's last pose under the same parent, so the deltas
+                // below compare this frame's head with the last one.
                 curTr = realbodytr.transform;
                 if (!hasInitialized)
                 {
@@ -513,7 +513,22 @@ namespace SeltaRa
                         }
                     }
                 }
-                tempTr = curTr;
+                if (headCopyTr == null)
+                {
+                    headCopyTr = new GameObject("ConFollowHeadCopy").transform;
+                }
+                headCopyTr.SetParent(curTr.parent);
+                headCopyTr.localPosition = curTr.localPosition;
+                headCopyTr.localRotation = curTr.localRotation;
+                tempTr = headCopyTr;
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (headCopyTr != null)
+            {
+                Destroy(headCopyTr.gameObject);
             }
         }
     }
@@ -549,16 +564,16 @@ namespace SeltaRa
             if (cd <= 0f)
             {
                 cd = 0f;
-                if (OtherAnchor == null)
+                if (OtherAnchor == null && !isRoot)
                 {
-                    // If more than two posts exist, the last one found that is not this post is
-                    // used.
+                    // Only a post that has not settled looks, and only for a settled one. If more
+                    // than one has settled, the last one found is used.
                     FlagPostGreen[] array = GameObject.FindObjectsOfType<FlagPostGreen>();
                     if (array.Length > 0)
                     {
                         for (int i = 0; i < array.Length; i++)
                         {
-                            if (array[i] != this)
+                            if (array[i] != this && array[i].isRoot)
                             {
                                 OtherAnchor = array[i];
                             }

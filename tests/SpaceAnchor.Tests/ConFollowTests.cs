@@ -52,21 +52,34 @@ namespace SpaceAnchor.Tests
         }
 
         [Theory]
-        [InlineData(0.01f, 0f, true, true)]
-        [InlineData(0.01f, 0f, false, false)]
-        [InlineData(0.03f, 0f, false, true)]
-        [InlineData(0f, 8.5f, false, true)]
-        public void AResetIsTheEventA3CentimetreJumpOrATurnOf8Degrees(float jump, float turn, bool sendEvent, bool compensated)
+        [InlineData(0f, 0f, 0.01f, 0f, true, true)]
+        [InlineData(0f, 0f, 0.05f, 0f, false, false)]
+        [InlineData(0f, 0f, 0f, 30f, false, false)]
+        [InlineData(0.5f, 0f, 0f, 0f, false, true)]
+        [InlineData(0f, 90f, 0f, 0f, false, true)]
+        public void AResetIsTheEventOrAJumpOrTurnBackToTheOrigin(float fromX, float fromTurn, float toX, float toTurn, bool sendEvent, bool compensated)
         {
-            FVRMovementManager rig = StartFollowing(true, out _);
-            Game.SetHeadset(jump, 1.7f, 0f, turn);
+            FVRMovementManager rig = Game.NewSession();
+            Game.SetHeadset(fromX, 1.7f, 0f, fromTurn);
+            Game.BuildConFollow();
+            Engine.RunFrames(2);
+            Game.SetHeadset(toX, 1.7f, 0f, toTurn);
             if (sendEvent)
             {
                 Recenter();
             }
-            Engine.RunFrames(3);
-            Near(compensated ? new Vector3(-jump, 0f, 0f) : Vector3.zero, rig.transform.position);
-            Assert.Equal(compensated ? -turn : 0f, Mathf.DeltaAngle(0f, rig.transform.eulerAngles.y), 3);
+            Engine.RunFrames(15);
+            Near(compensated ? new Vector3(fromX - toX, 0f, 0f) : Vector3.zero, rig.transform.position);
+            Assert.Equal(compensated ? fromTurn - toTurn : 0f, Mathf.DeltaAngle(0f, rig.transform.eulerAngles.y), 3);
+        }
+
+        [Fact]
+        public void AHeadJumpWhileTheBodyMovesFastIsHeldBack()
+        {
+            FVRMovementManager rig = StartFollowing(true, out _);
+            Game.SetHeadset(0.02f, 1.7f, 0f, 0f);
+            Engine.RunFrame();
+            Near(new Vector3(0f, 1.7f, 0f), rig.Head.position);
         }
 
         [Fact]

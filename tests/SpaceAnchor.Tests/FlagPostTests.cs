@@ -104,17 +104,41 @@ namespace SpaceAnchor.Tests
         [Theory]
         [InlineData(typeof(FlagPostRed))]
         [InlineData(typeof(FlagPostGreen))]
-        public void OfTwoCopiesOfAPostOneStaysAtTheSurvivorsPlace(Type post)
+        public void OfTwoCopiesOfAPostTheNewcomerGoesAndOfTwoNewOnesOneStays(Type post)
         {
             Game.NewSession();
-            Spawn(post.Name, Vector3.zero);
+            GameObject survivor = Spawn(post.Name, Vector3.zero);
             Engine.RunFrames(20);
-            GameObject survivor = Spawn(post.Name, new Vector3(2f, 0f, 0f));
+            Spawn(post.Name, new Vector3(2f, 0f, 0f));
             Engine.RunFrames(20);
-            MonoBehaviour[] posts = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.GetType() == post).ToArray();
-            Assert.Equal(survivor, Assert.Single(posts).gameObject);
-            Near(new Vector3(2f, 0f, 0f), survivor.transform.position);
+            Assert.Equal(survivor, Assert.Single(Posts(post)).gameObject);
+            Near(Vector3.zero, survivor.transform.position);
             Assert.Equal(0f, survivor.transform.eulerAngles.y);
+            Game.NewSession();
+            Spawn(post.Name, Vector3.zero);
+            Spawn(post.Name, new Vector3(2f, 0f, 0f));
+            Engine.RunFrames(20);
+            Assert.Single(Posts(post));
+        }
+
+        private static MonoBehaviour[] Posts(Type post) =>
+            UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.GetType() == post).ToArray();
+
+        [Fact]
+        public void AfterLeavingAndComingBackNewPostsAnchorTheRigWhereItStands()
+        {
+            StartPlacing();
+            Game.Place(GM.CurrentMovementManager.Hands[0], First);
+            Game.Place(GM.CurrentMovementManager.Hands[1], Second);
+            Engine.RunFrames(20);
+            Game.EnterScene("MainMenu");
+            Engine.RunFrame();
+            FVRMovementManager rig = Game.EnterScene(Game.Scene);
+            Engine.RunFrame();
+            Game.Place(rig.Hands[0], First);
+            Game.Place(rig.Hands[1], Second);
+            Engine.RunFrames(20);
+            Near(Vector3.zero, rig.transform.position);
         }
 
         [Fact]

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using FistVR;
 using SeltaRa;
 using SpaceAnchor.Example;
@@ -74,6 +77,23 @@ namespace SpaceAnchor.Tests
             ObjShapeChanger cube = NewShape(ObjShapeChanger.Type.Cube, 0);
             Assert.True(cube.refposWorld == null);
             Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == "refCube(Clone)");
+        }
+
+        [Fact]
+        public void AShapeWaitsQuietlyUntilItsReferenceItemIsRegistered()
+        {
+            Game.NewSession();
+            ObjShapeChanger cube = Game.BuildShape(ObjShapeChanger.Type.Cube, At, 0);
+            ((Dictionary<string, ItemSpawnerID>)typeof(IM).GetField("spawnerIDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove("refCube");
+            TextWriter console = System.Console.Out;
+            StringWriter output = new StringWriter();
+            System.Console.SetOut(output);
+            Engine.RunFrames(2);
+            System.Console.SetOut(console);
+            Assert.DoesNotContain("[Exception]", output.ToString());
+            Game.RegisterItems();
+            Engine.RunFrame();
+            Assert.Equal("refCube(Clone)", cube.refposWorld.name);
         }
 
         [Theory]
