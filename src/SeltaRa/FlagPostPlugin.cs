@@ -48,8 +48,8 @@ namespace SeltaRa
             Logger = base.Logger;
             Logger.LogMessage("New harmony");
             Logger.LogMessage("Setted the fields");
-            // Patches every static Harmony-attributed method on this class, which is how SFWMAH
-            // gets attached to FVRWristMenu2.Awake.
+            // Patches every static Harmony-attributed method on this class, which is how
+            // AddSpaceAnchorButton gets attached to FVRWristMenu2.Awake.
             Harmony.CreateAndPatchAll(typeof(FlagPostPlugin));
             Logger.LogMessage("Loaded sf System");
         }
@@ -60,7 +60,7 @@ namespace SeltaRa
         /// </summary>
         [HarmonyPatch(typeof(FVRWristMenu2), "Awake")]
         [HarmonyPostfix]
-        public static void SFWMAH(FVRWristMenu2 __instance) 
+        public static void AddSpaceAnchorButton(FVRWristMenu2 __instance) 
         {
             // Only logs; the loop below does not use __instance, so a null instance still falls
             // through to the button check.
@@ -81,14 +81,14 @@ namespace SeltaRa
             }
             if (!alreadyHasButton) 
             {
-                WristMenuAPI.Buttons.Add(new WristMenuButton(text, new ButtonClickEvent(SpawnSAFP)));
+                WristMenuAPI.Buttons.Add(new WristMenuButton(text, new ButtonClickEvent(ToggleFlagPosts)));
             }
         }
         /// <summary>
         /// Toggles only inside GreenScreenSpace. A press anywhere else forces the feature off, so
         /// it never stays armed into another scene.
         /// </summary>
-        private static void SpawnSAFP(object sender, ButtonClickEventArgs args)
+        private static void ToggleFlagPosts(object sender, ButtonClickEventArgs args)
         {
             if(SceneManager.GetActiveScene().name == "GreenScreenSpace")
             {
@@ -263,12 +263,12 @@ namespace SeltaRa
 
             Quaternion rot_backup = tr_self.rotation;
             Vector3 relativePos = lookPos - tr_self.position;
-            Vector3 tmpRot = (tr_self.rotation * directionAxis);    
-            // When tmpRot and relativePos are parallel, the cross product is zero and the axis
-            // normalizes to zero. Angle is 0 or 180 in that case.
-            Vector3 pividAxis = Vector3.Cross(tmpRot, relativePos).normalized;
-            float pividAngle = Vector3.Angle(tmpRot, relativePos);
-            tr_self.rotation = Quaternion.AngleAxis(pividAngle, pividAxis) * rot_backup;
+            Vector3 axisDirection = (tr_self.rotation * directionAxis);    
+            // When axisDirection and relativePos are parallel, the cross product is zero and the
+            // axis normalizes to zero. Angle is 0 or 180 in that case.
+            Vector3 pivotAxis = Vector3.Cross(axisDirection, relativePos).normalized;
+            float pivotAngle = Vector3.Angle(axisDirection, relativePos);
+            tr_self.rotation = Quaternion.AngleAxis(pivotAngle, pivotAxis) * rot_backup;
             // Zeroing the local X and Z angles drops any pitch or roll that came from a height
             // difference between the markers.
             tr_self.localEulerAngles = new Vector3(0, tr_self.localEulerAngles.y, 0);
@@ -355,27 +355,27 @@ namespace SeltaRa
                     if(FlagPostRed == null && FlagPostRedTemp == null)
                     {
                         ItemSpawnerID id = IM.GetSpawnerID("FlagPostRed");
-                        var FVRObject = id.MainObject;
+                        var mainObject = id.MainObject;
                         // The quaternion takes a raw component of the head rotation plus 180, not
                         // an angle. These objects start inactive, and their pose is replaced
                         // before they are shown.
-                        FlagPostRed = GameObject.Instantiate(FVRObject.GetGameObject(), GM.CurrentMovementManager.gameObject.transform.position + GM.CurrentMovementManager.gameObject.transform.forward * 0.5f, new Quaternion(0f, GM.CurrentMovementManager.Head.rotation.y + 180f, 0f, 1f));
+                        FlagPostRed = GameObject.Instantiate(mainObject.GetGameObject(), GM.CurrentMovementManager.gameObject.transform.position + GM.CurrentMovementManager.gameObject.transform.forward * 0.5f, new Quaternion(0f, GM.CurrentMovementManager.Head.rotation.y + 180f, 0f, 1f));
                         FlagPostRed.SetActive(false);
                         Logger.LogMessage("RedFlag Deployed.");
                     }
                     if(FlagPostGreen == null && FlagPostGreenTemp == null)
                     {
                         ItemSpawnerID id = IM.GetSpawnerID("FlagPostGreen");
-                        var FVRObject = id.MainObject;
-                        FlagPostGreen = GameObject.Instantiate(FVRObject.GetGameObject(), GM.CurrentMovementManager.gameObject.transform.position + GM.CurrentMovementManager.gameObject.transform.forward * 0.5f, new Quaternion(0f, GM.CurrentMovementManager.Head.rotation.y + 180f, 0f, 1f));
+                        var mainObject = id.MainObject;
+                        FlagPostGreen = GameObject.Instantiate(mainObject.GetGameObject(), GM.CurrentMovementManager.gameObject.transform.position + GM.CurrentMovementManager.gameObject.transform.forward * 0.5f, new Quaternion(0f, GM.CurrentMovementManager.Head.rotation.y + 180f, 0f, 1f));
                         FlagPostGreen.SetActive(false);
                         Logger.LogMessage("GreenFlag Deployed.");
                     }
                     if(FlagPostPreView == null)
                     {
                         ItemSpawnerID id = IM.GetSpawnerID("FlagPostPreView");
-                        var FVRObject = id.MainObject;
-                        FlagPostPreView = GameObject.Instantiate(FVRObject.GetGameObject(), GM.CurrentMovementManager.gameObject.transform.position + GM.CurrentMovementManager.gameObject.transform.forward * 0.5f, new Quaternion(0f, GM.CurrentMovementManager.Head.rotation.y + 180f, 0f, 1f));
+                        var mainObject = id.MainObject;
+                        FlagPostPreView = GameObject.Instantiate(mainObject.GetGameObject(), GM.CurrentMovementManager.gameObject.transform.position + GM.CurrentMovementManager.gameObject.transform.forward * 0.5f, new Quaternion(0f, GM.CurrentMovementManager.Head.rotation.y + 180f, 0f, 1f));
                         FlagPostPreView.SetActive(false);
                         Logger.LogMessage("FlagPostPreView Deployed.");
                     }

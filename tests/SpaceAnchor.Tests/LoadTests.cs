@@ -23,7 +23,7 @@ namespace SpaceAnchor.Tests
             Assert.Contains(Path.Combine(folder, "greenscreenspace"), AtlasPlugin.RegisteredScenes);
             Assert.Contains(OtherLoader.OtherLoader.DirectLoads, l => l.FolderPath == folder && l.Guid == "DalbeTia.SpaceAnchor" && l.LoadAny == "spaceanchor");
             Patches patches = Harmony.GetPatchInfo(AccessTools.Method(typeof(FVRWristMenu2), "Awake"));
-            Assert.Contains(patches.Postfixes, p => p.PatchMethod.Name == "SFWMAH");
+            Assert.Contains(patches.Postfixes, p => p.PatchMethod.Name == "AddSpaceAnchorButton");
         }
 
         [Fact]
