@@ -792,11 +792,11 @@ namespace SeltaRa
 		private void AxisLookAt(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
 		{
 			Quaternion rotation = tr_self.rotation;
-			Vector3 normalized = (lookPos - tr_self.position).normalized;
-			Vector3 vector = tr_self.rotation * directionAxis;
-			Vector3 normalized2 = Vector3.Cross(vector, normalized).normalized;
-			float num = Vector3.Angle(vector, normalized);
-			tr_self.rotation = Quaternion.AngleAxis(num, normalized2) * rotation;
+			Vector3 lookDirection = (lookPos - tr_self.position).normalized;
+			Vector3 axisDirection = tr_self.rotation * directionAxis;
+			Vector3 pivotAxis = Vector3.Cross(axisDirection, lookDirection).normalized;
+			float pivotAngle = Vector3.Angle(axisDirection, lookDirection);
+			tr_self.rotation = Quaternion.AngleAxis(pivotAngle, pivotAxis) * rotation;
 			tr_self.localEulerAngles = new Vector3(0f, tr_self.localEulerAngles.y, 0f);
 		}
 
@@ -806,11 +806,11 @@ namespace SeltaRa
 		private void AxisLookAt2(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
 		{
 			Quaternion rotation = tr_self.rotation;
-			Vector3 normalized = (lookPos - tr_self.position).normalized;
-			Vector3 vector = tr_self.rotation * directionAxis;
-			Vector3 normalized2 = Vector3.Cross(vector, normalized).normalized;
-			float num = Vector3.Angle(vector, normalized);
-			tr_self.rotation = Quaternion.AngleAxis(num, normalized2) * rotation;
+			Vector3 lookDirection = (lookPos - tr_self.position).normalized;
+			Vector3 axisDirection = tr_self.rotation * directionAxis;
+			Vector3 pivotAxis = Vector3.Cross(axisDirection, lookDirection).normalized;
+			float pivotAngle = Vector3.Angle(axisDirection, lookDirection);
+			tr_self.rotation = Quaternion.AngleAxis(pivotAngle, pivotAxis) * rotation;
 			tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, tr_self.localEulerAngles.y, 0f);
 		}
 
