@@ -78,12 +78,12 @@ namespace SeltaRa
         {
             // The movement manager's transform acts as the rig root, and its starting pose becomes
             // the pose Update keeps restoring.
-            var headTransform = GM.CurrentMovementManager.gameObject.transform;
-            lastStableHeadPos = headTransform.position;
-            lastStableHeadRot = headTransform.eulerAngles;
+            Transform footTr = GM.CurrentMovementManager.gameObject.transform;
+            lastStableHeadPos = footTr.position;
+            lastStableHeadRot = footTr.eulerAngles;
             hasInitialized = true;
-            temppos = headTransform.position;
-            temprot = headTransform.eulerAngles;
+            temppos = footTr.position;
+            temprot = footTr.eulerAngles;
             try
             {
                 // This event only sets a flag; the compensation itself waits until Update sees
@@ -193,10 +193,6 @@ namespace SeltaRa
         private bool DetectOpenVRReset()
         {
             if (steamVRResetEventReceived) return true;
-            float deltaYaw = Mathf.Abs(Mathf.DeltaAngle(openVRPreviousYaw, openVRCurrentYaw));
-            Vector2 previousPos = new Vector2(openVRPreviousStanding.x, openVRPreviousStanding.z);
-            Vector2 currentPos = new Vector2(openVRCurrentStanding.x, openVRCurrentStanding.z);
-            float positionJump = Vector2.Distance(previousPos, currentPos);
             bool yawZeroReset = DetectOpenVRRotationReset(openVRPreviousYaw, openVRCurrentYaw) && Mathf.Abs(NormalizeAngle(openVRCurrentYaw)) <= resetYawZeroThreshold;
             bool positionJumpReset = DetectOpenVRPositionReset(openVRPreviousStanding, openVRCurrentStanding);
             return positionJumpReset || yawZeroReset;
@@ -205,9 +201,6 @@ namespace SeltaRa
         public void ApplyResetCompensation()
         {
             if (resetCompensationInProgress || !hasOpenVRPose) return;
-
-            Vector3 resetStanding = openVRPreviousStanding;
-            float resetYaw = openVRPreviousYaw;
             StartCoroutine(ApplyResetCompensationCoroutine());
         }
 
@@ -236,7 +229,7 @@ namespace SeltaRa
             Vector3 originalWorldPos = footTr.position;
             Quaternion originalWorldRot = footTr.rotation;
 
-            // VR 真正在 reset 前的 standing position 与 yaw
+            // The standing position and yaw from just before the reset.
             Vector3 resetPosePreviousStanding = openVRPreviousStanding;
             float resetPosePreviousYaw = openVRPreviousYaw;
 
@@ -477,10 +470,9 @@ namespace SeltaRa
                 {
                     return;
                 }
-                Transform realbodytr = GM.CurrentPlayerBody.Head.gameObject.transform;
                 // tempTr holds a copy of the head's last pose under the same parent, so the deltas
                 // below compare this frame's head with the last one.
-                curTr = realbodytr.transform;
+                curTr = GM.CurrentPlayerBody.Head.gameObject.transform;
                 if (!hasInitialized)
                 {
                     tempTr = curTr;
@@ -551,11 +543,11 @@ namespace SeltaRa
             if (isRoot)
             {
                 // The root post faces 0 degrees and any other post is turned 90 degrees.
-                base.gameObject.transform.eulerAngles = new Vector3(0f, 0f, 0f);
+                gameObject.transform.eulerAngles = new Vector3(0f, 0f, 0f);
             }
             if (!isRoot)
             {
-                base.gameObject.transform.eulerAngles = new Vector3(0f, 90f, 0f);
+                gameObject.transform.eulerAngles = new Vector3(0f, 90f, 0f);
             }
             if (cd > 0f)
             {
@@ -582,10 +574,10 @@ namespace SeltaRa
                 }
                 if (OtherAnchor != null)
                 {
-                    base.gameObject.transform.position = OtherAnchor.gameObject.transform.position;
+                    gameObject.transform.position = OtherAnchor.gameObject.transform.position;
                     // The object is destroyed at the end of the frame, so isRoot is still set on
                     // this frame.
-                    GameObject.Destroy(base.gameObject);
+                    GameObject.Destroy(gameObject);
                 }
                 isRoot = true;
             }
