@@ -31,10 +31,6 @@ namespace DalbeTia.SpaceAnchor
         internal static ManualLogSource Logger;
         private static readonly string BasePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-        public SpaceAnchorPlugin()
-        {
-        }
-
         private void Awake()
         {
             // The static logger must be set before anything else in the plugin can log through it.
@@ -49,7 +45,7 @@ namespace DalbeTia.SpaceAnchor
             Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), "DalbeTia.SpaceAnchor");
             // The scene bundle is looked up beside the plugin DLL, so it has to ship in the same
             // folder.
-            Atlas.AtlasPlugin.RegisterScene(System.IO.Path.Combine(BasePath, "greenscreenspace"));
+            Atlas.AtlasPlugin.RegisterScene(Path.Combine(BasePath, "greenscreenspace"));
             OtherLoader.OtherLoader.RegisterDirectLoad(BasePath, "DalbeTia.SpaceAnchor", "", "", "spaceanchor", "");
         }
     }
